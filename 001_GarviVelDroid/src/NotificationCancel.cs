@@ -1,0 +1,18 @@
+using Android.App;
+using Android.Content;
+
+using GarviVel.Helper;
+
+namespace GarviVel.Droid
+{
+    public class NotificationCancel : INotification
+    {
+        public void CancelAll()
+        {
+            NotificationManager notificationManager =
+           (NotificationManager)global::Android.App.Application.Context.GetSystemService("notification");
+            // Removes every notification this app posted, including sensor warnings.
+            notificationManager.CancelAll();
+        }
+    }
+}
