@@ -252,7 +252,7 @@ namespace GarviVel.Droid
               .SetContentTitle(Title)
               .SetStyle(new NotificationCompat.BigTextStyle()
               .BigText(Content))
-              .SetSmallIcon(Resource.Drawable.Icon)
+              .SetSmallIcon(Resource.Drawable.icon)
               .SetAutoCancel(true); // dismiss the notification from the notification area when the user clicks on it
                 ntf = builder.Build();
 
@@ -265,7 +265,7 @@ namespace GarviVel.Droid
                 .SetContentTitle(Title)
                 .SetStyle(new NotificationCompat.BigTextStyle()
                 .BigText(Content))
-                .SetSmallIcon(Resource.Drawable.Icon)
+                .SetSmallIcon(Resource.Drawable.icon)
                 .SetAutoCancel(true);
                 ntf = builder.Build();
             }

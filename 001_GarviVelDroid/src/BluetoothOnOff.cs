@@ -1,8 +1,9 @@
 using Android.Bluetooth;
 using Android.Content;
-using Java.Util.Functions;
 using GarviVel.CustomRenders;
+using Xamarin.Forms;
 
+[assembly: Dependency(typeof(GarviVel.Droid.BluetoothOnOff))]
 namespace GarviVel.Droid
 {
     public class BluetoothOnOff : IBluetoothOnOff

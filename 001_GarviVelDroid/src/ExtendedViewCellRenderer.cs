@@ -11,6 +11,7 @@ using ListView = Xamarin.Forms.ListView;
 using AView = Android.Views.View;
 using System.ComponentModel;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(GarviVel.CustomRenders.ExtendedViewCell), typeof(GarviVel.Droid.ExtendedViewCellRenderer))]
 namespace GarviVel.Droid
 {
     public class ExtendedViewCellRenderer : ViewCellRenderer

@@ -2,7 +2,9 @@ using Android.App.Job;
 using Android.OS;
 
 using GarviVel.Helper;
+using Xamarin.Forms;
 
+[assembly: Dependency(typeof(GarviVel.Droid.InfrastructureJobService))]
 namespace GarviVel.Droid
 {
     public class InfrastructureJobService : IJobService

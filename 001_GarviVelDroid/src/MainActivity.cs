@@ -11,7 +11,6 @@ using Rg.Plugins.Popup;
 using Rg.Plugins.Popup.Services;
 
 using GarviVel.Helper;
-using GarviVel.Infrastructure;
 using System.IO;
 using System.Threading.Tasks;
 

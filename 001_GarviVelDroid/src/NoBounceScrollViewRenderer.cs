@@ -5,6 +5,7 @@ using GarviVel.Droid;
 using Android.Content;
 using Xamarin.Forms.Internals;
 
+[assembly: ExportRenderer(typeof(GarviVel.CustomRenders.NoBounceScrollView), typeof(GarviVel.Droid.NoBounceScrollViewRenderer))]
 namespace GarviVel.Droid
 {
     public class NoBounceScrollViewRenderer : ScrollViewRenderer

@@ -2,7 +2,9 @@ using Android.App;
 using Android.Content;
 
 using GarviVel.Helper;
+using Xamarin.Forms;
 
+[assembly: Dependency(typeof(GarviVel.Droid.NotificationCancel))]
 namespace GarviVel.Droid
 {
     public class NotificationCancel : INotification

@@ -8,6 +8,7 @@ using Android.Content.Res;
 using Android.Graphics;
 using Android.Content;
 
+[assembly: ExportRenderer(typeof(GarviVel.CustomRenders.PasswordEntry), typeof(GarviVel.Droid.PasswordEntryrender))]
 namespace GarviVel.Droid
 {
     public class PasswordEntryrender : EntryRenderer

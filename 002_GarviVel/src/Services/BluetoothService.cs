@@ -565,9 +565,9 @@ namespace GarviVel.Services
 
                 }
                     gasdruck16Bit = BitConverter.ToInt16(Req, 0);
-                if (device.SelectedUnit == SelectedUnit.bar)
+                if (device.SelectedUnit == Unit.Percent)
                 {
-                    // Bar mode gives the value as a percentage of the gas mass. For example, a
+                    // Percent mode gives the value as a percentage of the gas mass. For example, a
                     // value of 500 with a gas mass of 1000 gives 50.0.
                     gasDruckInUnit = Math.Round((double)gasdruck16Bit * 100.0 / (double)cylindergasMasse16Bit, 1);
                     device.DisplayHistoryData.Add(new HistoryItem(gasDruckInUnit, historylaufendeWert));
@@ -597,7 +597,7 @@ namespace GarviVel.Services
                 }
                 gasdruck16Bit = BitConverter.ToInt16(Req, 0);
 
-                if (device.SelectedUnit == SelectedUnit.bar)
+                if (device.SelectedUnit == Unit.Percent)
                 {
                     gasDruckInUnit = Math.Round((double)gasdruck16Bit * 100.0 / (double)cylindergasMasse16Bit, 1);
                 }

@@ -1,6 +1,5 @@
 using System;
 using Rg.Plugins.Popup.Services;
-using GarviVel.ViewModel;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

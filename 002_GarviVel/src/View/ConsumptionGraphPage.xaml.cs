@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 using System.Collections.ObjectModel;
 using GarviVel.Model;
 using GarviVel.Helper;
-using GarviVel.InterfaceService;
 using System.Threading.Tasks;
 using System.Text;
 using Acr.UserDialogs;
@@ -64,7 +63,7 @@ namespace GarviVel.View
             // Any exception while drawing is swallowed, and the content then stays hidden.
             try
             {
-                if (BleDevice.SelectedUnit == RalnotiaEnumerations.DeviceMeasurementUnit.Percent)
+                if (BleDevice.SelectedUnit == Unit.Percent)
                 {                   
                     DrawGraphPercent();                 
                 }

@@ -1,0 +1,74 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+
+namespace GarviVel.Tests
+{
+    /// <summary>
+    /// Starts the phone stand-in as its own process, from an empty home folder, and drives it as a person does:
+    /// one command a line, reading back the screen it prints.
+    /// </summary>
+    public sealed class PhoneSession : IDisposable
+    {
+        public static readonly string SampleSensors = Path.Combine(AppContext.BaseDirectory, "sensors.json");
+
+        readonly Process process;
+        readonly StringBuilder output = new StringBuilder();
+
+        public string Home { get; }
+
+        /// <summary>Everything the phone printed so far.</summary>
+        public string Output => output.ToString();
+
+        public PhoneSession(string home = null, string sensors = null)
+        {
+            Home = home ?? Directory.CreateTempSubdirectory("phone-home-").FullName;
+            var start = new ProcessStartInfo("dotnet")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                UseShellExecute = false
+            };
+            foreach (var argument in new[] { Path.Combine(AppContext.BaseDirectory, "Phone.dll"), sensors ?? SampleSensors, "--home", Home })
+                start.ArgumentList.Add(argument);
+            process = Process.Start(start);
+            ReadScreen();
+        }
+
+        /// <summary>Sends one command and returns what the phone printed for it, up to the end of its screen.</summary>
+        public string Do(string command)
+        {
+            process.StandardInput.WriteLine(command);
+            return ReadScreen();
+        }
+
+        string ReadScreen()
+        {
+            var screen = new StringBuilder();
+            string line;
+            while ((line = process.StandardOutput.ReadLine()) != null && line != "--- end ---")
+                screen.AppendLine(line);
+            output.Append(screen);
+            return screen.ToString();
+        }
+
+        /// <summary>Quits the app as the quit command does, so that it sleeps and saves, and waits for the phone to end.</summary>
+        public void Quit()
+        {
+            if (process.HasExited)
+                return;
+            process.StandardInput.WriteLine("quit");
+            process.StandardOutput.ReadToEnd();
+            process.WaitForExit(10000);
+        }
+
+        public void Dispose()
+        {
+            Quit();
+            if (!process.HasExited)
+                process.Kill();
+            process.Dispose();
+        }
+    }
+}
