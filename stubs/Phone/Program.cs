@@ -40,6 +40,7 @@ namespace Phone
             Radio.MainThread = looper;
             Radio.Load(args[0]);
             SystemUi.Shown += text => Console.WriteLine("! " + text);
+            AppDomain.CurrentDomain.UnhandledException += (sender, e) => Console.WriteLine("! app crashed: " + e.ExceptionObject);
 
             var commands = new BlockingCollection<string>();
             new Thread(() =>

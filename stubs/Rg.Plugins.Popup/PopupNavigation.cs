@@ -25,6 +25,10 @@ namespace Rg.Plugins.Popup.Services
     {
         readonly List<PopupPage> stack = new List<PopupPage>();
 
+        // As for the main page, each time the main thread runs out of work the popups' elements shown by then (one made
+        // visible after the push too) get their renderers.
+        public PopupStackNavigation() => Android.OS.Looper.IdleHandlers.Add(() => stack.ToList().ForEach(page => Xamarin.Forms.Platform.Android.Platform.CreateRendererWithContext(page, Android.App.Launcher.Current)));
+
         public IReadOnlyList<PopupPage> PopupStack => stack;
 
         public Task PushAsync(PopupPage page, bool animate = true) => Device.InvokeOnMainThreadAsync(() =>
@@ -32,7 +36,6 @@ namespace Rg.Plugins.Popup.Services
             page.Parent = Application.Current.MainPage;
             stack.Add(page);
             page.SendAppearing();
-            Xamarin.Forms.Platform.Android.Platform.CreateRendererWithContext(page, Android.App.Launcher.Current);
         });
 
         // An empty stack is left as it is (the app pops from several racing places).

@@ -43,12 +43,19 @@ namespace GarviVel.Tests
             return ReadScreen();
         }
 
+        // A phone that prints no screen within a minute fails the test instead of hanging the run.
         string ReadScreen()
         {
             var screen = new StringBuilder();
-            string line;
-            while ((line = process.StandardOutput.ReadLine()) != null && line != "--- end ---")
-                screen.AppendLine(line);
+            while (true)
+            {
+                var read = process.StandardOutput.ReadLineAsync();
+                if (!read.Wait(TimeSpan.FromSeconds(60)))
+                    throw new TimeoutException("the phone printed no screen; so far:\n" + output + screen);
+                if (read.Result == null || read.Result == "--- end ---")
+                    break;
+                screen.AppendLine(read.Result);
+            }
             output.Append(screen);
             return screen.ToString();
         }
@@ -59,8 +66,7 @@ namespace GarviVel.Tests
             if (process.HasExited)
                 return;
             process.StandardInput.WriteLine("quit");
-            process.StandardOutput.ReadToEnd();
-            process.WaitForExit(10000);
+            process.StandardOutput.ReadToEndAsync().Wait(TimeSpan.FromSeconds(20));
         }
 
         public void Dispose()
