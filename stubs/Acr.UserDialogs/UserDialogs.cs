@@ -1,5 +1,6 @@
-// Stand-in for Acr.UserDialogs: progress dialogs stay on the phone's screen from Show until Hide or Dispose; toasts are
-// shown once. Both are drawn on the main thread, as the Android build does.
+// Stand-in for Acr.UserDialogs: progress dialogs stay on the phone's screen from Show until Hide or Dispose, and are told
+// once as they open, since many close before the screen is printed; toasts are shown once. Both are drawn on the main
+// thread, as the Android build does.
 using System;
 using System.Collections.Generic;
 using Android.App;
@@ -71,7 +72,11 @@ namespace Acr.UserDialogs
             if (owner.Shown.Contains(this))
                 return;
             owner.Shown.Add(this);
-            Application.Post(() => dialog.Open());
+            Application.Post(() =>
+            {
+                dialog.Open();
+                SystemUi.Show("progress: " + dialog.Text);
+            });
         }
 
         public void Hide()

@@ -37,6 +37,8 @@ namespace Sensors
             new Characteristic(SetupDate, true, true, false),
         };
 
+        static readonly TimeSpan SupervisionTimeout = TimeSpan.FromSeconds(2);
+
         static Guid Gatt(int uuid) => new Guid($"0000{uuid:x4}-a20b-4d4d-a4de-7f071dbbc1d8");
 
         readonly object gate = new object();
@@ -117,7 +119,7 @@ namespace Sensors
         {
             lock (gate)
             {
-                if (!connected) throw new InvalidOperationException("not connected");
+                if (!connected || !inRange) throw new InvalidOperationException("not connected");
                 if (on) notifying.Add(characteristic);
                 else notifying.Remove(characteristic);
             }
@@ -127,7 +129,7 @@ namespace Sensors
         {
             lock (gate)
             {
-                if (!connected) throw new InvalidOperationException("not connected");
+                if (!connected || !inRange) throw new InvalidOperationException("not connected");
                 if (characteristic == Masses)
                     return new[] { (byte)cylinderMass, (byte)(cylinderMass >> 8), (byte)gasMass, (byte)(gasMass >> 8), location };
                 if (characteristic == Calibration)
@@ -143,7 +145,7 @@ namespace Sensors
         {
             lock (gate)
             {
-                if (!connected) return false;
+                if (!connected || !inRange) return false;
                 if (characteristic == Masses && value.Length == 5)
                 {
                     cylinderMass = value[0] | value[1] << 8;
@@ -199,7 +201,9 @@ namespace Sensors
                 }
             }
             if (notify != null) Radio.Post(() => Notified?.Invoke(Level, notify));
-            if (drop) Drop();
+            // Out of range the link carries nothing at once, but the phone reports it lost only after the
+            // supervision timeout, and not at all if the sensor is back by then.
+            if (drop) Task.Delay(SupervisionTimeout).ContinueWith(_ => { if (!InRange) Drop(); });
             return null;
         }
     }

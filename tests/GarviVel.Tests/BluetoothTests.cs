@@ -98,7 +98,9 @@ namespace GarviVel.Tests
             Pair(phone);
             phone.Do("back");
             Assert.Contains("00:02 | Connectable", phone.Do("tap Yes"));
-            Assert.Contains("Connected", phone.Do("tap 00:02"));
+            var connected = phone.Do("tap 00:02");
+            Assert.Contains("! progress: Connecting", connected);
+            Assert.Contains("Connected", connected);
             phone.Do("back");
             phone.Do("tap Yes");
             phone.Do($"sensor {Two} inrange false");
@@ -114,6 +116,7 @@ namespace GarviVel.Tests
             using var phone = new PhoneSession();
             Pair(phone);
             phone.Do($"sensor {Two} inrange false");
+            phone.Do("wait 2.5");                                       // the link is reported lost after its timeout
             phone.Do("back");
             var home = phone.Do("tap 00:02");
             Assert.Contains("Disconnected", home);

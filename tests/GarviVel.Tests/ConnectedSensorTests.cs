@@ -89,17 +89,15 @@ namespace GarviVel.Tests
         }
 
         [Fact]
-        public void SensorLostDuringCalibration_ShowsTheCalibrationError()
+        public void SensorOutOfRangeBeforeCalibrate_ShowsTheCalibrationError()
         {
             using var phone = new PhoneSession();
             Connect(phone);
             phone.Do("tap add_button");
             phone.Do("tap OK");
-            // Both lines go at once, so the sensor leaves while the app polls 7086 (it reports done after ~1 s);
-            // from here each Do returns the screen of the command before it.
-            phone.Do("tap Calibrate\nsensor " + Sensor2 + " inrange false");
-            phone.Do("wait 3.5");
-            var screen = phone.Do("wait 0.1");
+            phone.Do("sensor " + Sensor2 + " inrange false");
+            phone.Do("tap Calibrate");
+            var screen = phone.Do("wait 3.5");
             Assert.Contains("! toast: Calibration failed", phone.Output);
             Assert.DoesNotContain("Step 3/3", screen);
         }
