@@ -68,7 +68,7 @@ namespace Xamarin.Forms.Platform.Android
                 children = ((IElementController)element).LogicalChildren;
             if (element is Page page && !(element is NavigationPage) && NavigationPage.GetTitleView(page) is View title)
                 children = new[] { title }.Concat(children);
-            return children.Where(child => child != null && !(child is VisualElement visual && !visual.IsVisible) && !(child is Page && child != VisiblePage(child as Page)));
+            return children.Where(child => child != null && !(child is VisualElement visual && !visual.IsVisible));
         }
 
         static IEnumerable<Element> Shown(Element element)

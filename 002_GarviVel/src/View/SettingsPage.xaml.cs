@@ -41,7 +41,9 @@ namespace GarviVel.View
         private async void OpenWizard()
         {
             if (BleDevice.FromSqliteOldNew != 0 && PopupNavigation.Instance.PopupStack.Count == 0)
+            {
                 await PopupNavigation.Instance.PushAsync(new Step1PopUp(BleDevice));
+            }
         }
 
 
