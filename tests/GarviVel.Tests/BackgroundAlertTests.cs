@@ -117,11 +117,8 @@ namespace GarviVel.Tests
         [Fact]
         public void ThrottlePostsAtMostOneNotificationPerSensorEveryThreeMinutes()
         {
-            var file = Path.GetTempFileName();
-            File.WriteAllText(file, "[" + string.Join(",", new[] { 1, 2 }.Select(n =>
-                $"{{\"address\":\"C4:7F:51:00:00:0{n}\",\"rssi\":-50,\"inrange\":true,\"level\":10,\"battery\":80,\"location\":1,\"lpgState\":1}}")) + "]");
-            Radio.Load(file);
-            File.Delete(file);
+            Radio.Load(PhoneSession.SensorsFile(Directory.CreateTempSubdirectory("alerts-").FullName, "[" + string.Join(",", new[] { 1, 2 }.Select(n =>
+                $"{{\"address\":\"C4:7F:51:00:00:0{n}\",\"rssi\":-50,\"inrange\":true,\"level\":10,\"battery\":80,\"location\":1,\"lpgState\":1}}")) + "]"));
             NotificationManager.Posted.Clear();
             var saved = Radio.Sensors.Select((s, i) => new BleDevice { Id = s.Id, IdNumber = i + 1, Name = "S" + (i + 1) }).ToList();
             saved[1].SendedNotification = DateTime.Now.AddMinutes(-2.9);

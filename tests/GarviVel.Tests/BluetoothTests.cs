@@ -14,7 +14,7 @@ using Xunit;
 namespace GarviVel.Tests
 {
     /// <summary>Issue 4: the scanner, pairing, connecting, deleting and the home page over the simulated sensors.</summary>
-    public class BluetoothTests
+    public class BluetoothTests : IClassFixture<FormsFixture>
     {
         const string One = "C4:7F:51:00:00:01", Two = "C4:7F:51:00:00:02";
 
@@ -25,15 +25,8 @@ namespace GarviVel.Tests
             phone.Do("tap 00:02");
         }
 
-        static string Sensor3(string folder, int level) =>
-            WriteSensors(folder, $"[{{\"address\":\"C4:7F:51:00:00:03\",\"rssi\":-40,\"inrange\":true,\"level\":{level},\"battery\":80,\"location\":2,\"lpgState\":1,\"cylinderMass\":1100,\"gasMass\":1100,\"predictionCycles\":0}}]");
-
-        static string WriteSensors(string folder, string json)
-        {
-            var path = Path.Combine(folder, "sensors.json");
-            File.WriteAllText(path, json);
-            return path;
-        }
+        static PhoneSession Sensor3(int level) =>
+            PhoneSession.WithSensors($"[{{\"address\":\"C4:7F:51:00:00:03\",\"rssi\":-40,\"inrange\":true,\"level\":{level},\"battery\":80,\"location\":2,\"lpgState\":1,\"cylinderMass\":1100,\"gasMass\":1100,\"predictionCycles\":0}}]");
 
         [Fact]
         public void ScannerListsNewSensorsThenSavedOnesGreyUntilHeard()
@@ -57,8 +50,7 @@ namespace GarviVel.Tests
         [Fact]
         public void ScannerSaysSoWhenThereIsNoSensorAtAll()
         {
-            var home = Directory.CreateTempSubdirectory("phone-home-").FullName;
-            using var empty = new PhoneSession(home, WriteSensors(home, "[]"));
+            using var empty = PhoneSession.WithSensors("[]");
             empty.Do("grant");
             Assert.Contains("No sensors found.", empty.Do("wait 4.3"));
         }
@@ -162,8 +154,7 @@ namespace GarviVel.Tests
         [InlineData(255, "popup Step1PopUp")]
         public void HomePageOpensThePopupOfASensorCode(int level, string popup)
         {
-            var home = Directory.CreateTempSubdirectory("phone-home-").FullName;
-            using var coded = new PhoneSession(home, Sensor3(home, level));
+            using var coded = Sensor3(level);
             coded.Do("grant");
             Assert.Contains(popup, coded.Do("tap 00:03"));
         }
@@ -207,9 +198,8 @@ namespace GarviVel.Tests
         [InlineData(2, false)]    // a second one gives up, with no third try
         public async Task ConnectToDeviceAsyncRetriesOnceAfterAConnectionException(int failures, bool connected)
         {
-            Xamarin.Forms.Forms.Init(null, null);
             var folder = Directory.CreateTempSubdirectory("bt-").FullName;
-            Sensors.Radio.Load(WriteSensors(folder, "[{\"address\":\"C4:7F:51:00:00:01\",\"rssi\":-60,\"inrange\":true,\"level\":55,\"battery\":80,\"location\":2,\"lpgState\":1,\"cylinderMass\":1100,\"gasMass\":1100,\"predictionCycles\":3000}]"));
+            Sensors.Radio.Load(PhoneSession.SensorsFile(folder, "[{\"address\":\"C4:7F:51:00:00:01\",\"rssi\":-60,\"inrange\":true,\"level\":55,\"battery\":80,\"location\":2,\"lpgState\":1,\"cylinderMass\":1100,\"gasMass\":1100,\"predictionCycles\":3000}]"));
             App.SqLiteBase = new SQLiteAsyncConnection(Path.Combine(folder, "db.sqlite"));
             var service = new BluetoothService();
             IDevice heard = null;

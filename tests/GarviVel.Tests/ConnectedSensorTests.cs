@@ -9,7 +9,7 @@ using Xunit;
 namespace GarviVel.Tests
 {
     /// <summary>Issue 5: the setup wizard, the settings page and the consumption graph of a connected sensor.</summary>
-    public class ConnectedSensorTests
+    public class ConnectedSensorTests : IClassFixture<FormsFixture>
     {
         const string Sensor2 = "C4:7F:51:00:00:02";
         static readonly string NL = Environment.NewLine;
@@ -199,12 +199,9 @@ namespace GarviVel.Tests
         [Fact]
         public void ConsumptionGraph_TimeLeft_NamesOneMonthDayOrHourInTheSingular()
         {
-            var home = Directory.CreateTempSubdirectory("phone-home-").FullName;
-            var sensors = Path.Combine(home, "sensors.json");
             // 5860 cycles of 15 minutes: 2 months of 30 days, 1 day and 1 hour.
-            File.WriteAllText(sensors, "[{\"address\":\"C4:7F:51:00:00:09\",\"rssi\":-45,\"inrange\":true,\"level\":50,\"battery\":90," +
+            using var phone = PhoneSession.WithSensors("[{\"address\":\"C4:7F:51:00:00:09\",\"rssi\":-45,\"inrange\":true,\"level\":50,\"battery\":90," +
                 "\"location\":1,\"lpgState\":8,\"cylinderMass\":1000,\"gasMass\":1000,\"predictionCycles\":5860}]");
-            using var phone = new PhoneSession(home, sensors);
             Connect(phone, "00:09");
             phone.Do("wait 1.5");
             Assert.Contains("Time left" + NL + "2 mos. 1 d. 1 h." + NL, phone.Do("tap history_button"));
@@ -216,7 +213,6 @@ namespace GarviVel.Tests
         [InlineData("Kilogram [Kg]", 11.0, 10.0, 9.2)]
         public void HistoryDataCaluclation_PlacesPointsFromTheSetupDate_AndResumesAtTheLastPoint(string unit, double first, double second, double third)
         {
-            InitForms();
             Xamarin.Forms.Application.Current.Properties["Unit"] = unit;
             var setup = new DateTime(2026, 11, 20, 8, 0, 0);
             var device = new BleDevice { MassGas = BitConverter.GetBytes((short)1100), SetupDateTime = setup };
@@ -231,13 +227,5 @@ namespace GarviVel.Tests
         }
 
         static byte[] Record(short gas, short steps) => BitConverter.GetBytes(gas).Concat(BitConverter.GetBytes(steps)).ToArray();
-
-        static void InitForms()
-        {
-            if (Xamarin.Forms.Application.Current != null)
-                return;
-            Xamarin.Forms.Forms.Init(null, null);
-            Xamarin.Forms.Application.Current = new Xamarin.Forms.Application();
-        }
     }
 }

@@ -21,6 +21,21 @@ namespace GarviVel.Tests
         /// <summary>Everything the phone printed so far.</summary>
         public string Output => output.ToString();
 
+        /// <summary>Writes a sensors file (DESIGN.md's format) into the folder and returns its path.</summary>
+        public static string SensorsFile(string folder, string json)
+        {
+            var path = Path.Combine(folder, "sensors.json");
+            File.WriteAllText(path, json);
+            return path;
+        }
+
+        /// <summary>A phone with only the given sensors in range, from an empty home folder that also holds their file.</summary>
+        public static PhoneSession WithSensors(string json)
+        {
+            var home = Directory.CreateTempSubdirectory("phone-home-").FullName;
+            return new PhoneSession(home, SensorsFile(home, json));
+        }
+
         public PhoneSession(string home = null, string sensors = null)
         {
             Home = home ?? Directory.CreateTempSubdirectory("phone-home-").FullName;

@@ -30,14 +30,6 @@ namespace Android.OS
 
         public override void Post(SendOrPostCallback d, object state) => queue.Add(() => d(state));
 
-        public override void Send(SendOrPostCallback d, object state)
-        {
-            if (IsCurrentThread)
-                d(state);
-            else
-                base.Send(d, state);
-        }
-
         // Runs posted work until the queue has stayed empty for `quiet`, or `limit` has passed.
         public void RunUntilIdle(TimeSpan quiet, TimeSpan limit)
         {
