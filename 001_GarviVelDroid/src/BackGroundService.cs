@@ -65,10 +65,18 @@ namespace GarviVel.Droid
                 try
                 {
                     // Work runs off the main thread. Returning true tells the scheduler the job is
-                    // still running until JobFinished is called at the end of ScanForDevice.
+                    // still running until JobFinished is called at the end of ScanForDevice, or
+                    // here when the scan fails.
                     Task.Run(async () =>
                    {
-                       await ScanForDevice(jobParams);
+                       try
+                       {
+                           await ScanForDevice(jobParams);
+                       }
+                       catch
+                       {
+                           JobFinished(jobParams, false);
+                       }
                    });
 
                     return true;

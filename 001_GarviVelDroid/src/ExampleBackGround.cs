@@ -42,6 +42,7 @@ namespace GarviVel.Droid
         public override bool OnStartJob(JobParameters @params)
         {
             Threshold = @params.Extras.GetInt("Threshold");
+            tokenSource = new CancellationTokenSource();
             var token = tokenSource.Token;
             _manager = (BluetoothManager)Android.App.Application.Context.GetSystemService(global::Android.Content.Context.BluetoothService);
             AllDevices = new List<ScanResult>();

@@ -21,15 +21,16 @@ namespace GarviVel.Droid
         private bool _selected;
 
         /// <summary>
-        /// Called for each cell view. It resets the selection state and stores the view's own
-        /// background so deselecting can restore it.
+        /// Called for each cell view. The selection state stays when the cell's view is bound again,
+        /// and the view's own background is stored only while unselected, so deselecting restores
+        /// it and not the highlight.
         /// </summary>
         protected override AView GetCellCore(Xamarin.Forms.Cell item, AView convertView, ViewGroup parent, Context context)
         {
 
             _cellCore = base.GetCellCore(item, convertView, parent, context);
-            _selected = false;
-            _unselectedBackground = _cellCore.Background;
+            if (!_selected)
+                _unselectedBackground = _cellCore.Background;
             return _cellCore;
         }
 

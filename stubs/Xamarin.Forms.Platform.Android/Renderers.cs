@@ -86,6 +86,7 @@ namespace Xamarin.Forms.Platform.Android
         public AView GetCell(Cell item, AView convertView, ViewGroup parent, Context context)
         {
             var view = GetCellCore(item, convertView, parent, context);
+            item.PropertyChanged -= OnCellPropertyChanged;
             item.PropertyChanged += OnCellPropertyChanged;
             return view;
         }

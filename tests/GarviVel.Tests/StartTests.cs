@@ -130,5 +130,21 @@ namespace GarviVel.Tests
             Assert.True(control.InputType.HasFlag(Android.Text.InputTypes.ClassNumber));
             Assert.Same(scroll, ((NoBounceScrollViewRenderer)Platform.GetRenderer(scroll)).Element);
         }
+
+        [Fact]
+        public void SelectedRowBoundAgainStillGetsItsOwnBackgroundBackWhenDeselected()
+        {
+            // The Android list marks the cell it selects with this attached property and clears it on the one it leaves.
+            var isSelected = BindableProperty.CreateAttached("IsSelected", typeof(bool), typeof(Cell), false);
+            var cell = new ExtendedViewCell { SelectedBackgroundColor = Color.FromHex("#669900"), View = new Label() };
+            var renderer = new ExtendedViewCellRenderer();
+            var view = renderer.GetCell(cell, null, null, null);
+            var unselected = view.Background;
+            cell.SetValue(isSelected, true);
+            Assert.Equal("#FF669900", ((Android.Graphics.Drawables.ColorDrawable)view.Background).Color.ToString());
+            renderer.GetCell(cell, view, null, null);
+            cell.SetValue(isSelected, false);
+            Assert.Same(unselected, view.Background);
+        }
     }
 }

@@ -152,6 +152,7 @@ namespace GarviVel.Model
                 massPercent = value;
                 OnPropertyChanged("MassPercent");
                 OnPropertyChanged("ImageMassPercent");
+                OnPropertyChanged("ImageListMassPercent");
                 OnPropertyChanged("MassAndPercentFormat");
             }
 
@@ -562,6 +563,7 @@ namespace GarviVel.Model
 
 
                     OnPropertyChanged("Rssi");
+                    OnPropertyChanged("ImageBattery");
                 }
             }
         }

@@ -193,15 +193,15 @@ namespace GarviVel.View
             if (BleDevice.DisplayHistoryData.Count > 0)
             {
                 axisY.Minimum = 0;
-                // The top of the axis is the first reading plus 5 points, capped at 105. For
+                // The top of the axis is the highest reading plus 5 points, capped at 105. For
                 // example, 92 gives 97, and 103 gives 105.
-                if (BleDevice.DisplayHistoryData[0].Percent + 5 > 105)
+                if (BleDevice.DisplayHistoryData.Max(h => h.Percent) + 5 > 105)
                 {
                     axisY.Maximum = 105;
                 }
                 else
                 {
-                    axisY.Maximum = BleDevice.DisplayHistoryData[0].Percent + 5;
+                    axisY.Maximum = BleDevice.DisplayHistoryData.Max(h => h.Percent) + 5;
                 }
             }
             this.chart.SecondaryAxis = axisY;

@@ -64,13 +64,13 @@ namespace GarviVel.View
             try
             {
                 //установленные значения пишем в характеристику
-                byte[] gasBytes = BitConverter.GetBytes((UInt16)Gas);
-                byte[] cylinderBytes = BitConverter.GetBytes((UInt16)Cylinder);
+                byte[] gasBytes = BitConverter.GetBytes((UInt16)Math.Round(Gas));
+                byte[] cylinderBytes = BitConverter.GetBytes((UInt16)Math.Round(Cylinder));
 
                 // Five-byte payload: cylinder mass, then gas mass, each as two bytes in
                 // BitConverter order (little-endian on the usual Android and iOS targets), then
-                // the location code in the last byte. Casting the masses to UInt16 drops the
-                // fraction, so 12.7 becomes 12 and is sent as 0x0C, 0x00.
+                // the location code in the last byte. The masses are rounded to UInt16, so 12.7
+                // becomes 13 and is sent as 0x0D, 0x00.
                 byte[] massesArray =
                 {
                     cylinderBytes[0],
