@@ -244,8 +244,6 @@ namespace GarviVel.Droid
 
             string channelId = "Notification";
 
-            var bigTextStyle = new Notification.BigTextStyle();
-
             NotificationCompat.Builder builder;
             Notification ntf;
             // Channels exist from Android 8.0. Creating a channel whose id already exists keeps

@@ -15,7 +15,7 @@ namespace GarviVel.Droid
         {
             // Only reacts to the adapter state-change action; the filter registers only the custom
             // "BleState" action.
-            if (intent.Action.Equals("android.bluetooth.adapter.action.STATE_CHANGED"))
+            if (intent.Action.Equals(BluetoothAdapter.ActionStateChanged))
             {
                 // A missing extra defaults to int.MinValue, which matches no case.
                 var state = (State)intent.GetIntExtra(BluetoothAdapter.ExtraState, int.MinValue);

@@ -26,7 +26,7 @@ namespace GarviVel.Droid
         string dbName = "ble_devices.sqlite";
         SQLiteAsyncConnection SqLBase;
         string folderPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
-        MyScanCallback ScanBleCallbBack;
+        MyScanCallback ScanBleCallback;
         bool IsScanning;
         BleStateChangeReceiver bleStateChangeReceiver = new BleStateChangeReceiver();
         CancellationTokenSource tokenSource = new CancellationTokenSource();
@@ -89,26 +89,26 @@ namespace GarviVel.Droid
                 await SqLBase.CloseAsync();
                 if (token.IsCancellationRequested)
                     return;
-                List<ScanFilter> XXSViewFilterList = new List<ScanFilter>();
-                ScanBleCallbBack = new MyScanCallback(SavedBleDevices, this, Threshold);
-                var XXS5service = global::Android.OS.ParcelUuid.FromString("00007081-0000-1000-8000-00805f9b34fb");
-                var XXS6service = global::Android.OS.ParcelUuid.FromString("11110000-1111-1111-1111-111111111111");
+                List<ScanFilter> scanFilters = new List<ScanFilter>();
+                ScanBleCallback = new MyScanCallback(SavedBleDevices, this, Threshold);
+                var serviceUuid = global::Android.OS.ParcelUuid.FromString("00007081-0000-1000-8000-00805f9b34fb");
+                var serviceUuidMask = global::Android.OS.ParcelUuid.FromString("11110000-1111-1111-1111-111111111111");
                 // Matches advertisements carrying the first UUID, with the second applied as a
                 // mask.
-                var filterXX = new ScanFilter.Builder().SetServiceUuid(XXS5service, XXS6service).Build();
+                var serviceFilter = new ScanFilter.Builder().SetServiceUuid(serviceUuid, serviceUuidMask).Build();
                 // Low-power mode trades detection latency for battery in the background.
                 ScanSettings settings = new ScanSettings.Builder().SetScanMode(Android.Bluetooth.LE.ScanMode.LowPower).Build();
-                XXSViewFilterList.Add(filterXX);
+                scanFilters.Add(serviceFilter);
                 if (token.IsCancellationRequested)
                     return;
-                _manager.Adapter.BluetoothLeScanner.StartScan(XXSViewFilterList, settings, ScanBleCallbBack);
+                _manager.Adapter.BluetoothLeScanner.StartScan(scanFilters, settings, ScanBleCallback);
                 IsScanning = true;
                 // Polling every 500 ms lets cancellation stop the scan within about half a second.
                 for (int i = 0; i < 120; i++)
                 {
                     if (token.IsCancellationRequested)
                     {
-                        _manager.Adapter.BluetoothLeScanner.StopScan(ScanBleCallbBack);
+                        _manager.Adapter.BluetoothLeScanner.StopScan(ScanBleCallback);
                         IsScanning = false;
                         _manager.Dispose();
                         _manager = null;
@@ -116,7 +116,7 @@ namespace GarviVel.Droid
                     }
                     await Task.Delay(500);
                 }
-                _manager.Adapter.BluetoothLeScanner.StopScan(ScanBleCallbBack);
+                _manager.Adapter.BluetoothLeScanner.StopScan(ScanBleCallback);
                 _manager.Dispose();
                 _manager = null;
                 IsScanning = false;
@@ -132,7 +132,7 @@ namespace GarviVel.Droid
                 // The scan is stopped only if it was started, so a failure while loading the
                 // database goes straight to JobFinished.
                 if (IsScanning)
-                    _manager.Adapter.BluetoothLeScanner.StopScan(ScanBleCallbBack);
+                    _manager.Adapter.BluetoothLeScanner.StopScan(ScanBleCallback);
                 base.JobFinished(jobParams, false);
             }
         }

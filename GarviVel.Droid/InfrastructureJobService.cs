@@ -15,7 +15,7 @@ namespace GarviVel.Droid
         /// </summary>
         public bool IsJobServiceOn(int id)
         {
-            _jobScheduler = (JobScheduler)global::Android.App.Application.Context.GetSystemService("jobscheduler");
+            _jobScheduler = (JobScheduler)global::Android.App.Application.Context.GetSystemService(global::Android.Content.Context.JobSchedulerService);
             foreach (var jobinfo in _jobScheduler.AllPendingJobs)
                 if (jobinfo.Id == id)
                     return true;
@@ -38,15 +38,14 @@ namespace GarviVel.Droid
             // permission.
             JobInfo jobInfo = new JobInfo.Builder(
                 id
-                , new Android.Content.ComponentName((global::Android.App.Application.Context), global::Java.Lang.Class.FromType(typeof(ExampleBackGround)))
+                , new Android.Content.ComponentName(global::Android.App.Application.Context, global::Java.Lang.Class.FromType(typeof(ExampleBackGround)))
                 )
                 .SetExtras(bundle)
                 .SetPersisted(true)
                 .SetPeriodic(timeInMillisec)
                 .Build();
 
-            // 1 is JobScheduler.ResultSuccess.
-            if (_jobScheduler.Schedule(jobInfo) == 1)
+            if (_jobScheduler.Schedule(jobInfo) == JobScheduler.ResultSuccess)
                 return true;
             else
                 return false;

@@ -61,18 +61,18 @@ namespace GarviVel.Droid
                     }
                 }
 
-                var action = saveList?.FirstOrDefault((BleDevice ble) =>
+                var savedDevice = saveList?.FirstOrDefault((BleDevice ble) =>
                 {
                     if (ble.Id == guidActualBleDevice)
                         return true;
                     return false;
                 });
-                if (action == null)
+                if (savedDevice == null)
                     return;
 
                 // Per-device throttle: results within 3 minutes of the last notification are
                 // dropped; a never-set time is far in the past, so the first result passes.
-                if ((DateTime.Now - action.SendedNotification).TotalMinutes < 3)
+                if ((DateTime.Now - savedDevice.SendedNotification).TotalMinutes < 3)
                     return;
 
                 // Throws when no data is present for this id; the empty catch then drops the
@@ -85,8 +85,8 @@ namespace GarviVel.Droid
                 {
                     // The time is set before notifying, so a notification failure still starts the
                     // 3-minute throttle.
-                    action.SendedNotification = DateTime.Now;
-                    MassBatteryNotification(ManufactureData[1], ManufactureData[4], action.Name, action.IdNumber);
+                    savedDevice.SendedNotification = DateTime.Now;
+                    MassBatteryNotification(ManufactureData[1], ManufactureData[4], savedDevice.Name, savedDevice.IdNumber);
                 }
             }
             catch { }

@@ -12,7 +12,7 @@ namespace GarviVel.Droid
         public void CancelAll()
         {
             NotificationManager notificationManager =
-           (NotificationManager)global::Android.App.Application.Context.GetSystemService("notification");
+           (NotificationManager)global::Android.App.Application.Context.GetSystemService(Context.NotificationService);
             // Removes every notification this app posted, including sensor warnings.
             notificationManager.CancelAll();
         }

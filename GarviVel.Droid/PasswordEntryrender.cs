@@ -25,8 +25,8 @@ namespace GarviVel.Droid
                 // padding. Hints show in white, and the keyboard accepts digits with a decimal
                 // point.
                 this.Control.SetPadding(0, 0, 0, 0);
-                ((TextView)Control).SetHintTextColor(ColorStateList.ValueOf(Android.Graphics.Color.White));
-                ((TextView)Control).InputType = Android.Text.InputTypes.ClassNumber | Android.Text.InputTypes.NumberFlagDecimal;
+                this.Control.SetHintTextColor(ColorStateList.ValueOf(Android.Graphics.Color.White));
+                this.Control.InputType = Android.Text.InputTypes.ClassNumber | Android.Text.InputTypes.NumberFlagDecimal;
             }
         }
     }

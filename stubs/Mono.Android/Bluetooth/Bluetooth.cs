@@ -24,6 +24,7 @@ namespace Android.Bluetooth
 
     public sealed class BluetoothAdapter : Java.Lang.Object
     {
+        public const string ActionStateChanged = "android.bluetooth.adapter.action.STATE_CHANGED";
         public const string ExtraState = "android.bluetooth.adapter.extra.STATE";
 
         public static BluetoothAdapter DefaultAdapter { get; } = new BluetoothAdapter();

@@ -8,6 +8,7 @@ namespace Android.Content
     {
         public const string BluetoothService = "bluetooth";
         public const string NotificationService = "notification";
+        public const string JobSchedulerService = "jobscheduler";
 
         public virtual Java.Lang.Object GetSystemService(string name)
         {
@@ -15,7 +16,7 @@ namespace Android.Content
             {
                 case BluetoothService: return Android.Bluetooth.BluetoothManager.Instance;
                 case NotificationService: return Android.App.NotificationManager.Instance;
-                case "jobscheduler": return Android.App.Job.JobScheduler.Instance;
+                case JobSchedulerService: return Android.App.Job.JobScheduler.Instance;
                 default: return null;
             }
         }

@@ -40,10 +40,6 @@ namespace Android.App
         public int SmallIcon { get; internal set; }
         public bool AutoCancel { get; internal set; }
         public PendingIntent ContentIntent { get; internal set; }
-
-        public class BigTextStyle : Java.Lang.Object
-        {
-        }
     }
 
     public sealed class PendingIntent : Java.Lang.Object
