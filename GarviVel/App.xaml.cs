@@ -47,14 +47,14 @@ namespace GarviVel
             {
                 BLEService.EnableEventHandlerBluetoothService();
 
-                MainPage = new NavigationPage((new ScannerPage(BLEService))) { BarBackgroundColor = Color.FromHex("#656263") };
+                MainPage = new NavigationPage(new ScannerPage(BLEService)) { BarBackgroundColor = Color.FromHex("#656263") };
             }
             else // else run case just after starting the app! BleService is null in this case.
             {
                 BLEService = new BluetoothService();
                 BLEService.EnableEventHandlerBluetoothService();
 
-                MainPage = new NavigationPage((new ScannerPage(BLEService))) { BarBackgroundColor = Color.FromHex("#656263") };
+                MainPage = new NavigationPage(new ScannerPage(BLEService)) { BarBackgroundColor = Color.FromHex("#656263") };
             }
         }
 
@@ -108,7 +108,7 @@ namespace GarviVel
             // We check if ScannerPage is loaded (to not load it once again)
             if (MainPage.GetType()!=typeof(ScannerPage))
             {
-                MainPage = new NavigationPage((new ScannerPage(BLEService))) { BarBackgroundColor = Color.FromHex("#656263") };
+                MainPage = new NavigationPage(new ScannerPage(BLEService)) { BarBackgroundColor = Color.FromHex("#656263") };
             }
             // Handle when your app resumes
         }

@@ -466,7 +466,7 @@ namespace GarviVel.Model
         [Ignore]
         public ManufactureData ManufactureData { get; set; }
 
-        private int fromSqliteBase;
+        private int fromSqliteOldNew;
         /// <summary>
         /// Zero marks a grey, RSSI-hidden row; any other value gives the light row colour.
         /// </summary>
@@ -474,7 +474,7 @@ namespace GarviVel.Model
         {
             get
             {
-                return fromSqliteBase;
+                return fromSqliteOldNew;
             }
             set
             {
@@ -488,7 +488,7 @@ namespace GarviVel.Model
                     ColorBaseOrBle = Color.FromHex("#f4f4f4");
                 }
 
-                fromSqliteBase = value;
+                fromSqliteOldNew = value;
                 OnPropertyChanged("FromSqliteOldNew");
 
             }
@@ -524,10 +524,10 @@ namespace GarviVel.Model
             // third one; any other count leaves all values as they are.
             if (device.AdvertisementRecords.Count == 3)
             {
-                var AllMaufData = device.AdvertisementRecords[2].Data;
-                if (AllMaufData.Length >= 6)
+                var allManufData = device.AdvertisementRecords[2].Data;
+                if (allManufData.Length >= 6)
                 {
-                    ManufactureData = new ManufactureData(AllMaufData);
+                    ManufactureData = new ManufactureData(allManufData);
                     Location = ManufactureData.Location;
                     PredictionCycles = ManufactureData.PredictionCycles;
                     MassPercent = ManufactureData.MassPercent;
@@ -540,16 +540,16 @@ namespace GarviVel.Model
                     {
                         IdentifierIOS = DependencyService.Get<Helper.IdentifierIOS>().ReadIdentifierIOS(device.NativeDevice);
 
-                        if (AllMaufData.Length == 8)
+                        if (allManufData.Length == 8)
                         {
                             Id = device.Id;
                         }
 
                         // On iOS a 14-byte payload carries the last six bytes of the Id in bytes 8
                         // to 13; the other bytes of the Guid stay zero.
-                        if (AllMaufData.Length == 14)
+                        if (allManufData.Length == 14)
                         {
-                            Id = new Guid(0, 0, 0, 0, 0, AllMaufData[8], AllMaufData[9], AllMaufData[10], AllMaufData[11], AllMaufData[12], AllMaufData[13]);
+                            Id = new Guid(0, 0, 0, 0, 0, allManufData[8], allManufData[9], allManufData[10], allManufData[11], allManufData[12], allManufData[13]);
                         }
                     }
                     else

@@ -62,9 +62,9 @@ namespace GarviVel.Services
                 // the identifier read through the platform service is compared instead.
                 if ("iOS" == Device.RuntimePlatform)
                 {
-                    string identefier = DependencyService.Get<IdentifierIOS>().ReadIdentifierIOS(e.Device.NativeDevice);
+                    string identifier = DependencyService.Get<IdentifierIOS>().ReadIdentifierIOS(e.Device.NativeDevice);
 
-                    if (App.SelectedBleDevice.IdentifierIOS.Equals(identefier))
+                    if (App.SelectedBleDevice.IdentifierIOS.Equals(identifier))
                     {
                         App.SelectedBleDevice.ConnectionState = App.GetAppResources("Disconnected");
                         // 0 marks the device as known from the database but not currently
@@ -93,9 +93,9 @@ namespace GarviVel.Services
             {
                 if ("iOS" == Device.RuntimePlatform)
                 {
-                    string identefier = DependencyService.Get<IdentifierIOS>().ReadIdentifierIOS(e.Device.NativeDevice);
+                    string identifier = DependencyService.Get<IdentifierIOS>().ReadIdentifierIOS(e.Device.NativeDevice);
 
-                    if (App.SelectedBleDevice.IdentifierIOS.Equals(identefier))
+                    if (App.SelectedBleDevice.IdentifierIOS.Equals(identifier))
                     {
                         // An intentional disconnect clears the selection, while a lost connection
                         // only marks the device as disconnected.
@@ -192,11 +192,11 @@ namespace GarviVel.Services
 
             // Sensors are filtered by these two service UUIDs during scanning, so other BLE
             // devices never reach the DeviceAdvertised handler.
-            Guid[] RalnotiaGuuids = { Guid.Parse("0000708100001000800000805f9b34fb"), Guid.Parse("0000152200001000800000805f9b34fb") };
+            Guid[] RalnotiaGuids = { Guid.Parse("0000708100001000800000805f9b34fb"), Guid.Parse("0000152200001000800000805f9b34fb") };
 
             bool loadDevices = await LoadBleDevicesFromSqlBase();
             
-            await _adapter.StartScanningForDevicesAsync(RalnotiaGuuids);
+            await _adapter.StartScanningForDevicesAsync(RalnotiaGuids);
 
             // Returns true only when the database held no known sensors and the scan found none
             // either, so the caller can tell "nothing at all" apart from "something to list".
@@ -216,11 +216,11 @@ namespace GarviVel.Services
             // single sensor and normally ends early through DisableScanning.
             _adapter.ScanTimeout = 60000;
 
-            Guid[] RalnotiaGuuids = { Guid.Parse("0000708100001000800000805f9b34fb"), Guid.Parse("0000152200001000800000805f9b34fb") };
+            Guid[] RalnotiaGuids = { Guid.Parse("0000708100001000800000805f9b34fb"), Guid.Parse("0000152200001000800000805f9b34fb") };
 
           // Only advertisements from the given device pass the filter. The last argument allows
           // repeated advertisements from it, so the RSSI keeps updating.
-          await _adapter.StartScanningForDevicesAsync(RalnotiaGuuids, device => device.Id == bleDevice.Id,true);
+          await _adapter.StartScanningForDevicesAsync(RalnotiaGuids, device => device.Id == bleDevice.Id,true);
         }
        
 
@@ -250,8 +250,6 @@ namespace GarviVel.Services
             {
                 await _adapter.ConnectToDeviceAsync(device.Device,new ConnectParameters(forceBleTransport: false), tokenSource.Token);
                 
-                
-                 bool isConnect = device.IsConnected;
                 
                 // Characteristics must be loaded before saving, because GetAllCharacteristics
                 // fills the mass, location and setup date that are stored with the device.
@@ -450,7 +448,7 @@ namespace GarviVel.Services
                     // Layout of the setup date: a 16-bit year in the platform's byte order, then
                     // month, day, hour, minute and second bytes. For example, 0xE8 0x07 on a
                     // little-endian device gives the year 2024.
-                    device.SetupDateTime = new DateTime((Int16)(BitConverter.ToInt16(wordSetupDate, 0)), wordSetupDate[2], wordSetupDate[3], wordSetupDate[4], wordSetupDate[5], wordSetupDate[6]);
+                    device.SetupDateTime = new DateTime(BitConverter.ToInt16(wordSetupDate, 0), wordSetupDate[2], wordSetupDate[3], wordSetupDate[4], wordSetupDate[5], wordSetupDate[6]);
                     device.SetupDate = device.SetupDateTime.ToString("dd MMM yyyy") + ", " + device.SetupDateTime.ToString("HH:mm");
                 }
 
@@ -519,7 +517,7 @@ namespace GarviVel.Services
                     oldIndex = count;
                     // The chart is extended with each new batch, so points appear while the
                     // download is still running.
-                    HistoryDataCaluclation(device, count);
+                    HistoryDataCalculation(device, count);
                 }
 
                 await DisableNotification(device, Guid.Parse("00007085-a20b-4d4d-a4de-7f071dbbc1d8"));
@@ -538,7 +536,7 @@ namespace GarviVel.Services
         /// 15-minute steps. A length that is zero or not a multiple of 4 is skipped until complete
         /// records are available.
         /// </summary>
-        public void HistoryDataCaluclation(BleDevice device, int length)
+        public void HistoryDataCalculation(BleDevice device, int length)
         {
             if (length == 0 || (length % 4 != 0))
             {
@@ -609,7 +607,7 @@ namespace GarviVel.Services
 
                 Int16 timeOffset = BitConverter.ToInt16(Req, 2);
                 // An offset of 4 moves the time forward 60 minutes from the previous point.
-                historylaufendeWert = historylaufendeWert.AddMinutes((Double)(timeOffset * 15));
+                historylaufendeWert = historylaufendeWert.AddMinutes(timeOffset * 15);
                 device.DisplayHistoryData.Add(new HistoryItem(gasDruckInUnit, historylaufendeWert));
             }
         }
@@ -627,7 +625,7 @@ namespace GarviVel.Services
             }
         }
 
-        #region characterisitcs
+        #region characteristics
         public async Task EnableNotification(BleDevice device, Guid guid)
         {
             if (device.AllCharacteristics.Count > 0)
@@ -661,7 +659,7 @@ namespace GarviVel.Services
             }
         }
 
-        private async Task StopUdates(BleDevice device)
+        private async Task StopUpdates(BleDevice device)
         {
             try
             {

@@ -107,19 +107,19 @@ namespace GarviVel.View
             {
                 try
                 {
-                    var ProgressConfig = new Acr.UserDialogs.ProgressDialogConfig
+                    var progressConfig = new Acr.UserDialogs.ProgressDialogConfig
                     {
                         Title = App.GetAppResources("Writing"),
                         IsDeterministic = false,
                     };
-                    using (var progress = App.UserDialog.Progress(ProgressConfig))
+                    using (var progress = App.UserDialog.Progress(progressConfig))
                     {
                         progress.Show();
                         // Payload is five bytes: two bytes of cylinder mass, two of gas mass, then
                         // the location byte. The mass bytes come from the device, not from the
                         // strings passed to the constructor.
-                        byte[] v = { BleDevice.MassCylinder[0], BleDevice.MassCylinder[1], BleDevice.MassGas[0], BleDevice.MassGas[1], (byte)currentLocation };
-                        if (await App.BLEService.WriteToCharacteristic(BleDevice, Guid.Parse("00007083-a20b-4d4d-a4de-7f071dbbc1d8"), v))
+                        byte[] massesArray = { BleDevice.MassCylinder[0], BleDevice.MassCylinder[1], BleDevice.MassGas[0], BleDevice.MassGas[1], (byte)currentLocation };
+                        if (await App.BLEService.WriteToCharacteristic(BleDevice, Guid.Parse("00007083-a20b-4d4d-a4de-7f071dbbc1d8"), massesArray))
                         {
 
 

@@ -35,7 +35,7 @@ namespace GarviVel.View
             
             Data = new ObservableCollection<GarviVel.Model.HistoryItem>();
             BleDevice = bleDevice;
-            BackButtonCommand = new Command(BackButten);
+            BackButtonCommand = new Command(BackButton);
             this.BindingContext = this;
         }
 
@@ -86,7 +86,7 @@ namespace GarviVel.View
         /// The title bar hides the default back button, so this tap command is the way back from
         /// the page.
         /// </summary>
-        private async void BackButten()
+        private async void BackButton()
         {
             await Navigation.PopAsync();
         }
@@ -344,7 +344,7 @@ namespace GarviVel.View
         /// </summary>
         private void DisplayPredictionTime()
         {
-            StringBuilder dhuration = new StringBuilder();
+            StringBuilder duration = new StringBuilder();
 
             if (this.BleDevice.PredictionCycles == 0)
             {
@@ -352,53 +352,53 @@ namespace GarviVel.View
             }
             else
             {
-                // Each prediction cycle counts as 15 units, and the steps below take 60 units as
-                // an hour and 30 days as a month. For example, 5000 cycles give 75000 units, which
-                // is 1 month (43200), then 22 days (31680), then 2 hours (120), leaving 0.
-                long totalhours = this.BleDevice.PredictionCycles * 15;
+                // Each prediction cycle counts as 15 minutes, and the steps below take 30 days as a
+                // month. For example, 5000 cycles give 75000 minutes, which is 1 month (43200),
+                // then 22 days (31680), then 2 hours (120), leaving 0.
+                long totalMinutes = this.BleDevice.PredictionCycles * 15;
 
                 // Integer division drops any remainder below one hour, so a nonzero cycle count
                 // under 4 yields an empty string.
-                long months = totalhours / (24 * 30 * 60);
-                long days = (totalhours - (months * 30 * 24 * 60)) / (24 * 60);
-                long hours = (totalhours - (months * 30 * 24 * 60) - (days * 24 * 60)) / 60;
+                long months = totalMinutes / (24 * 30 * 60);
+                long days = (totalMinutes - (months * 30 * 24 * 60)) / (24 * 60);
+                long hours = (totalMinutes - (months * 30 * 24 * 60) - (days * 24 * 60)) / 60;
 
                 // A part that is zero is left out. Days and hours carry a leading space, so the
                 // text starts with a space when months is zero.
                 if (months == 1)
                 {
-                    dhuration.Append("1 ");
-                    dhuration.Append("mo.");
+                    duration.Append("1 ");
+                    duration.Append("mo.");
                 }
                 else if (months > 1)
                 {
-                    dhuration.AppendFormat("{0} ", months);
-                    dhuration.Append("mos.");
+                    duration.AppendFormat("{0} ", months);
+                    duration.Append("mos.");
 
                 }
                 if (days == 1)
                 {
-                    dhuration.Append(" 1 ");
-                    dhuration.Append("d.");
+                    duration.Append(" 1 ");
+                    duration.Append("d.");
 
                 }
                 else if (days > 1)
                 {
-                    dhuration.AppendFormat(" {0} ", days);
-                    dhuration.Append("dys.");
+                    duration.AppendFormat(" {0} ", days);
+                    duration.Append("dys.");
                 }
                 if (hours == 1)
                 {
-                    dhuration.Append(" 1 ");
-                    dhuration.Append("h.");
+                    duration.Append(" 1 ");
+                    duration.Append("h.");
                 }
                 else if (hours > 1)
                 {
-                    dhuration.AppendFormat(" {0} ", hours);
-                    dhuration.Append("hrs.");
+                    duration.AppendFormat(" {0} ", hours);
+                    duration.Append("hrs.");
                 }
 
-                this.PredictedGasDate = dhuration.ToString();
+                this.PredictedGasDate = duration.ToString();
             }
 
             // The property has no change notification of its own, so the binding is told here

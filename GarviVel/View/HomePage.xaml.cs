@@ -111,8 +111,8 @@ namespace GarviVel.View
                 }
                 else
                 {
-                    bool a = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(App.GetAppResources("ConnectionWarning"), String.Format(App.GetAppResources("WouldDisconnect"), BleDevice.Name), App.GetAppResources("Yes"), App.GetAppResources("No"));
-                    if (a == true)
+                    bool disconnect = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(App.GetAppResources("ConnectionWarning"), String.Format(App.GetAppResources("WouldDisconnect"), BleDevice.Name), App.GetAppResources("Yes"), App.GetAppResources("No"));
+                    if (disconnect == true)
                     {
                         if (BleDevice.IsConnected == true)
                         {
@@ -245,8 +245,8 @@ namespace GarviVel.View
                 // asked on the main thread after the method returns.
                 Device.BeginInvokeOnMainThread(async () =>
                 {
-                    bool a = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(App.GetAppResources("ConnectionWarning"), String.Format(App.GetAppResources("WouldDisconnect"), BleDevice.Name), App.GetAppResources("Yes"), App.GetAppResources("No"));
-                    if (a == true)
+                    bool disconnect = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(App.GetAppResources("ConnectionWarning"), String.Format(App.GetAppResources("WouldDisconnect"), BleDevice.Name), App.GetAppResources("Yes"), App.GetAppResources("No"));
+                    if (disconnect == true)
                     {
                         // This disconnects without checking IsConnected first, unlike the
                         // title-bar back button.

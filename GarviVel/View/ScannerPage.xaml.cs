@@ -122,7 +122,7 @@ namespace GarviVel.View
         }
         #endregion
 
-        #region methhods
+        #region methods
         /// <summary>
         /// Runs when the list selection is set. FromSqliteOldNew chooses the path: 0 opens HomePage
         /// offline from stored history, 1 connects first, and 2 opens the Authentication pop-up.
@@ -151,7 +151,7 @@ namespace GarviVel.View
                 {
                     device.HistoryDataList = new List<byte>();
                 }
-                BleService.HistoryDataCaluclation(device, device.HistoryDataList.Count);
+                BleService.HistoryDataCalculation(device, device.HistoryDataList.Count);
                 Device.BeginInvokeOnMainThread(() =>
                 {
                    // Devices is bound to the ListView, so it is cleared on the main thread.
@@ -214,7 +214,7 @@ namespace GarviVel.View
             InitializeComponent();
             BleService = bleSer;
             IsRalnotiaMessageShown = false;
-            DistributorCommand = new Command(() => DistributorInforPage());
+            DistributorCommand = new Command(() => DistributorInfoPage());
             NotificationCommand = new Command(() => NotificationPopUp());
             DeleteCommand = new Command<BleDevice>((device) => DeleteItemFromList(device));
             // The page is its own binding context. The XAML binds to BleService.Devices and to the
@@ -266,7 +266,7 @@ namespace GarviVel.View
             // The shared connection is closed after every delete, whether or not a row was found.
             await App.SqLiteBase.CloseAsync();
         }
-        private async void DistributorInforPage()
+        private async void DistributorInfoPage()
         {
             Device.BeginInvokeOnMainThread(async () =>
             {   

@@ -27,13 +27,13 @@ namespace GarviVel.View
             PopUpLocation = new Command(OpenPopUpLocation);
             NameCommand = new Command(OpenPopUpName);
             Wizard = new Command(OpenWizard);
-            BackButtonCommand = new Command(BackButten);
+            BackButtonCommand = new Command(BackButton);
             // The page is its own binding context, so the XAML binds to BleDevice and the commands
             // defined here.
             BindingContext = this;
         }
 
-        private async void BackButten()
+        private async void BackButton()
         {
             await Navigation.PopAsync();
         }

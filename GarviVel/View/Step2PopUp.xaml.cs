@@ -74,9 +74,6 @@ namespace GarviVel.View
             {
               
 
-                double.TryParse(MassGas, out var massGas);
-                double.TryParse(MassCylinder, out var massCyl);
-
                 try
                 {
                     // AllowDecimalPoint with the invariant culture accepts only digits and a dot.
@@ -151,8 +148,7 @@ namespace GarviVel.View
                 // The device stores the mass as a 16-bit integer in hundredths of a kilogram, so
                 // 1250 becomes 12.5 kg. It is rounded to one decimal, and any comma from the
                 // current culture becomes a dot so the invariant-culture parse later accepts it.
-                var strMassCyl = BitConverter.ToInt16(BleDevice.MassCylinder, 0) / 100.0;                  
-                MassCylinder = Math.Round(strMassCyl,1).ToString().Replace(",", ".");
+                MassCylinder = Math.Round(BitConverter.ToInt16(BleDevice.MassCylinder, 0) / 100.0, 1).ToString().Replace(",", ".");
 
                 
             }
@@ -165,8 +161,7 @@ namespace GarviVel.View
             {
                
 
-                var strMassGas = BitConverter.ToInt16(BleDevice.MassGas, 0) / 100.0;
-                MassGas = Math.Round(strMassGas,1).ToString().Replace(",", ".");
+                MassGas = Math.Round(BitConverter.ToInt16(BleDevice.MassGas, 0) / 100.0, 1).ToString().Replace(",", ".");
                
             }
             else

@@ -207,11 +207,11 @@ namespace GarviVel.Tests
             Assert.Contains("Time left" + NL + "2 mos. 1 d. 1 h." + NL, phone.Do("tap history_button"));
         }
 
-        // In process: BluetoothService.HistoryDataCaluclation turns the history records into chart points.
+        // In process: BluetoothService.HistoryDataCalculation turns the history records into chart points.
         [Theory]
         [InlineData("Percent [%]", 100.0, 91.8, 84.1)]
         [InlineData("Kilogram [Kg]", 11.0, 10.0, 9.2)]
-        public void HistoryDataCaluclation_PlacesPointsFromTheSetupDate_AndResumesAtTheLastPoint(string unit, double first, double second, double third)
+        public void HistoryDataCalculation_PlacesPointsFromTheSetupDate_AndResumesAtTheLastPoint(string unit, double first, double second, double third)
         {
             Xamarin.Forms.Application.Current.Properties["Unit"] = unit;
             var setup = new DateTime(2026, 11, 20, 8, 0, 0);
@@ -219,9 +219,9 @@ namespace GarviVel.Tests
             var service = new BluetoothService();
             // Records: gas in hundredths of a kg, then 15-minute steps since the previous record.
             device.HistoryDataList.AddRange(Record(1100, 0).Concat(Record(1010, 96)));
-            service.HistoryDataCaluclation(device, 8);
+            service.HistoryDataCalculation(device, 8);
             device.HistoryDataList.AddRange(Record(925, 4));
-            service.HistoryDataCaluclation(device, 12);
+            service.HistoryDataCalculation(device, 12);
             Assert.Equal(new[] { (first, setup), (first, setup), (second, setup.AddDays(1)), (third, setup.AddDays(1).AddHours(1)) },
                 device.DisplayHistoryData.Select(p => (p.Percent, p.CurrentDateTime)));
         }
