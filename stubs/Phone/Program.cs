@@ -1,6 +1,6 @@
 // The phone stand-in: plays the Android phone the app runs on, and no more than the host's part. It launches the app's
 // SplashActivity as the launcher would, runs the one main thread, reads a person's commands from standard input and
-// prints the screen as text after each (see README and DESIGN.md for the commands).
+// prints the screen as text after each (see README for the commands).
 using System;
 using System.Collections.Concurrent;
 using System.Globalization;

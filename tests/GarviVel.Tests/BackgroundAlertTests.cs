@@ -14,7 +14,7 @@ using Xunit;
 
 namespace GarviVel.Tests
 {
-    /// <summary>Jobs 14 (sleep and resume) and 15 (background alerts), and the alert rules of MyScanCallback.</summary>
+    /// <summary>Sleep and resume, background alerts, and the alert rules of MyScanCallback.</summary>
     public class BackgroundAlertTests
     {
         const string GasWarning = "! notification: Gas level warning — The gas level of RALNOTIA is below your alert threshold.";

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace GarviVel.Tests
 {
-    /// <summary>Issue 4: the scanner, pairing, connecting, deleting and the home page over the simulated sensors.</summary>
+    /// <summary>The scanner, pairing, connecting, deleting and the home page over the simulated sensors.</summary>
     public class BluetoothTests : IClassFixture<FormsFixture>
     {
         const string One = "C4:7F:51:00:00:01", Two = "C4:7F:51:00:00:02";

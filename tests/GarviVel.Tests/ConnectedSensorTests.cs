@@ -8,7 +8,7 @@ using Xunit;
 
 namespace GarviVel.Tests
 {
-    /// <summary>Issue 5: the setup wizard, the settings page and the consumption graph of a connected sensor.</summary>
+    /// <summary>The setup wizard, the settings page and the consumption graph of a connected sensor.</summary>
     public class ConnectedSensorTests : IClassFixture<FormsFixture>
     {
         const string Sensor2 = "C4:7F:51:00:00:02";

@@ -20,7 +20,7 @@ namespace GarviVel.Tests
         }
     }
 
-    /// <summary>Issue 2: BleDevice's level, battery and format rules, and the converters.</summary>
+    /// <summary>BleDevice's level, battery and format rules, and the converters.</summary>
     public class ModelRuleTests : IClassFixture<FormsFixture>
     {
         [Theory]

@@ -21,7 +21,7 @@ namespace GarviVel.Tests
         /// <summary>Everything the phone printed so far.</summary>
         public string Output => output.ToString();
 
-        /// <summary>Writes a sensors file (DESIGN.md's format) into the folder and returns its path.</summary>
+        /// <summary>Writes a sensors file (the format of stubs/Sensors/Radio.cs) into the folder and returns its path.</summary>
         public static string SensorsFile(string folder, string json)
         {
             var path = Path.Combine(folder, "sensors.json");

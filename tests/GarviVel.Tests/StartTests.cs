@@ -6,7 +6,7 @@ using Platform = Xamarin.Forms.Platform.Android.Platform;
 
 namespace GarviVel.Tests
 {
-    /// <summary>Issue 3: the start, general settings, distributor info, sleep and resume, back button and renderers.</summary>
+    /// <summary>The start, general settings, distributor info, sleep and resume, back button and renderers.</summary>
     public class StartTests : IClassFixture<FormsFixture>
     {
         [Fact]
