@@ -534,7 +534,6 @@ namespace GarviVel.Model
                     // Backdated by ten minutes, so a notification check that compares against it
                     // is not held back.
                     SendedNotification = DateTime.Now.AddMinutes(-10);
-                    OnPropertyChanged("ImageListMassPercent");
 
                     if (Xamarin.Forms.Device.RuntimePlatform == "iOS")
                     {
