@@ -58,7 +58,8 @@ namespace GarviVel.Tests
             return ReadScreen();
         }
 
-        // A phone that prints no screen within a minute fails the test instead of hanging the run.
+        // A phone that prints no screen within a minute fails the test instead of hanging the run, and one that ends
+        // (only quit ends it) fails it with what it printed.
         string ReadScreen()
         {
             var screen = new StringBuilder();
@@ -67,6 +68,8 @@ namespace GarviVel.Tests
                 var read = process.StandardOutput.ReadLineAsync();
                 if (!read.Wait(TimeSpan.FromSeconds(60)))
                     throw new TimeoutException("the phone printed no screen; so far:\n" + output + screen);
+                if (read.Result == null && process.WaitForExit(5000))
+                    throw new InvalidOperationException($"the phone ended (exit code {process.ExitCode}); so far:\n" + output + screen);
                 if (read.Result == null || read.Result == "--- end ---")
                     break;
                 screen.AppendLine(read.Result);
